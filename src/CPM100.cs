@@ -53,24 +53,24 @@ namespace CPM100_Net
         public const int _15_CPM_DataEmpty = 15;    // 無資料
         public const int _16_CPM_MemAllocErr = 16;  // 記憶體不足
         public const int _17_CPM_SendCycMsgErr = 17;// 命令發送失敗
-        /// <summary>
-        /// Covers the SDO segment length check during a transfer.
-        /// </summary>
         public const int _18_CPM_StatusErr = 18;    // 狀態錯誤
         public const int _20_CPM_SetGuardErr = 20;  // 設定Guard失敗
-        /// <summary>
-        /// The remote node aborted the SDO transfer. The abort comes from the node, not from the
-        /// local card.
-        /// </summary>
         public const int _21_CPM_SetHbeatErr = 21;  // 設定Heartbeat失敗
         /// <summary>
-        /// PDO data is limited to the length of a single CAN frame, including the Offset given to
-        /// CPM100_PDOWrite.
+        /// Covers the SDO segment length check during a transfer.
         /// </summary>
         public const int _22_CPM_SegLenErr = 22;    // SDO傳輸中資料長度錯誤
         public const int _23_CPM_SegToggleErr = 23; // SDO傳輸中Toggle bit錯誤
         public const int _24_CPM_SegWriteErr = 24;  // SDO傳輸中寫入遠端命令失敗
+        /// <summary>
+        /// The remote node aborted the SDO transfer. The abort comes from the node, not from the
+        /// local card.
+        /// </summary>
         public const int _25_CPM_Abort = 25;        // SDO傳輸中被遠端終止
+        /// <summary>
+        /// PDO data is limited to the length of a single CAN frame, including the Offset given to
+        /// CPM100_PDOWrite.
+        /// </summary>
         public const int _26_CPM_PDOLenErr = 26;    // PDO資料長度錯誤
         public const int _27_CPM_COBIDErr = 27;     // PDO或其它命令的COB-ID有誤
         public const int _28_CPM_PDOInstErr = 28;   // 註冊PDO失敗
