@@ -64,7 +64,7 @@ namespace CPM100_Net.Tests
             GC.KeepAlive(My_WriteSDOISR);
             CPM100_SetFunctionTimeout(1, 5000);
             Task<Byte[]> reader = Task.Run(() => Read(4, 0x2100, 1));
-            for (int i = 0; i < 500 && CPM100_GetMasterReadSDOEvent(out BoardNo, out Index, out SubIndex) != 0; i++)
+            for (int i = 0; i < 500 && CPM100_GetMasterReadSDOEvent(out BoardNo, out Index, out SubIndex) != _00_CPM_NoError; i++)
             {
                 Thread.Sleep(10);
             }
