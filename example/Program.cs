@@ -5,7 +5,7 @@ using CPM100_Net;
 namespace CPM100_Example
 {
     /// <summary>
-    /// Lists the boards, runs board 1 as master and takes node 2 through the library's jobs,
+    /// Lists the boards, runs board 1 as master and takes node 2 through the library's main calls,
     /// printing each call's result code and values.
     /// </summary>
     class Program
